@@ -1,0 +1,23 @@
+using ThinkGeo.MapSuite.Core;
+using ThinkGeo.MapSuite.DesktopEdition;
+
+namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo.MapTools
+{
+    internal class MapToolFullExtent : MapToolBase
+    {
+        #region IMapTool 成员
+
+        public override MapToolType ToolType
+        {
+            get { return MapToolType.FullExtent; }
+        }
+
+        protected override void OnClicked()
+        {
+            var fullEntent = MapPresent.FullExtent ?? BackLayerManager.GetFullExtent();
+            if (fullEntent != null)
+                SetMapCurrentExtent(fullEntent);
+        }
+        #endregion
+    }
+}
