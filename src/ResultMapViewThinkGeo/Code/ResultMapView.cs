@@ -106,6 +106,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
             SetupMapTools();
             this.toolStripButtonOpenTs.Visible = false;
             resultMapControl.MapClick += resultMap_MapClick;
+            resultMapControl.CurrentExtentChanged += _presenter.resultMapControl_CurrentExtentChanged;
             this.resultMapControl.TextRenderingHint = TextRenderingHint.AntiAlias;
 
         }
@@ -127,6 +128,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
 
         public void UpdateAnimationResult(AnimateInfo aInfo, bool surroundingOnly = false)
         {
+            _presenter.UpdateAnimationResult(aInfo, surroundingOnly);
         }
 
         public void UpdateLayerStyle(ResultLayer layer)

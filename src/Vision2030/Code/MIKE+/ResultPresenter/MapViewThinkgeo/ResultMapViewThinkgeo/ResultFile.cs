@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using LANNOLOR.Mike1D.Generic;
 using LANNOLOR.ResultPresenter.ResultDataService.Interface;
 using ThinkGeo.MapSuite.Core;
 using ThinkGeo.MapSuite.DesktopEdition;
