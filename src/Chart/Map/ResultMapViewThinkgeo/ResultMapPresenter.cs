@@ -397,7 +397,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
                         theExtent.ExpandToInclude(oo.GetBaseExtent());
                     }
                     //基于MIKE+的ReachLayer，顺序是反向的
-                    oo.Name = theExtent + ";" +
+                    oo.Name = _results.ResultFiles.GetResultFile(sourceNodeID).ResultFilePath + ";" +
                         // ReSharper disable once ImplicitlyCapturedClosure
                               oo.BaseFeatureCount + ";" + oo.ItemType;
                     var sus = mapOverlays.FindSuspected(oo.ItemType, oo.BaseFeatureCount, oo.GetBaseExtent()) as ResultFeatureOverlayAnimationSpecial;
@@ -410,7 +410,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
                         mapOverlays.Add(oo);
                         cnt++;
                     }
-                    oo.SharedFileSource.Add(sourceNodeID);
+                    if (!oo.SharedFileSource.Contains(sourceNodeID)) oo.SharedFileSource.Add(sourceNodeID);
                 }
             }
 

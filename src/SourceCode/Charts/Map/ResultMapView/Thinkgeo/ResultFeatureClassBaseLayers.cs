@@ -66,7 +66,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
                 BaseFeatureLayer.Close();
             }
 
-            return _baseExtent;
+            return _baseExtent?.GetBoundingBox();
         }
 
         /// <summary>
