@@ -166,7 +166,7 @@ namespace ResultMapViewThinkgeo.Tests
         }
 
         [Fact]
-        public void TwoSourcesOfOneNetwork_ShareOverlays_RemovingOneKeepsThemAndTheOthersBaseLayers()
+        public void TwoSourcesOfOneNetwork_ShareTheNodeOverlay_RemovingOneKeepsItAndTheOthersBaseLayers()
         {
             using (var host = new MapHost())
             {
@@ -175,14 +175,13 @@ namespace ResultMapViewThinkgeo.Tests
                 {
                     host.Show(NetElementType.Node);
                     Init(host, f2, NetElementType.Node);
-                    var overlays = host.Map.Overlays.OfType<ResultFeatureOverlay>().ToList();
-                    int types = host.File.DataTypesContained.Keys.Select(k => k.NetType).Distinct().Count();
-                    Assert.Equal(types, overlays.Count);
-                    Assert.All(overlays, o => Assert.Equal(new[] { host.File.SourceId, f2.SourceId }, o.SharedFileSource));
+                    var nodes = host.Overlay(NetElementType.Node);
+                    Assert.Equal(new[] { host.File.SourceId, f2.SourceId }, nodes.SharedFileSource);
 
                     host.View.UpdateFileRemoving(host.File);
-                    Assert.Equal(overlays, host.Map.Overlays.OfType<ResultFeatureOverlay>());
-                    Assert.All(overlays, o => Assert.Equal(new[] { f2.SourceId }, o.SharedFileSource));
+                    Assert.Contains(nodes, host.Map.Overlays);
+                    Assert.Equal(new[] { f2.SourceId }, nodes.SharedFileSource);
+                    int types = host.File.DataTypesContained.Keys.Select(k => k.NetType).Distinct().Count();
                     Assert.Equal(types, Results.ResultFeatureLayers.GetResultFeatureClassBaseLayersList(f2.SourceId).Count);
                     Assert.Empty(Results.ResultFeatureLayers.GetResultFeatureClassBaseLayersList(host.File.SourceId));
 

@@ -66,7 +66,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
                 BaseFeatureLayer.Close();
             }
 
-            return _baseExtent?.GetBoundingBox();
+            return _baseExtent;
         }
 
         /// <summary>
