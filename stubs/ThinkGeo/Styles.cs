@@ -275,7 +275,7 @@ namespace ThinkGeo.MapSuite.Core
         }
     }
 
-    // Each feature's class is the break with the largest Value not above the number in its ColumnName column.
+    // The project never draws with a ClassBreakStyle: it splits the features into one layer per class.
     public class ClassBreakStyle : Style
     {
         public ClassBreakStyle()
@@ -283,41 +283,11 @@ namespace ThinkGeo.MapSuite.Core
             ClassBreaks = new Collection<ClassBreak>();
         }
 
-        public string ColumnName { get; set; }
-
         public Collection<ClassBreak> ClassBreaks { get; }
 
         protected override void DrawCore(IEnumerable<Feature> features, GeoCanvas canvas, Collection<SimpleCandidate> labelsInThisLayer,
             Collection<SimpleCandidate> labelsInAllLayers)
         {
-            var groups = new Dictionary<ClassBreak, List<Feature>>();
-            foreach (var feature in features)
-            {
-                string text;
-                double value;
-                if (ColumnName == null || !feature.ColumnValues.TryGetValue(ColumnName, out text)
-                    || !double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
-                {
-                    continue;
-                }
-
-                var classBreak = ClassBreaks.Where(b => b.Value <= value).OrderBy(b => b.Value).LastOrDefault();
-                if (classBreak != null)
-                {
-                    if (!groups.ContainsKey(classBreak))
-                    {
-                        groups[classBreak] = new List<Feature>();
-                    }
-
-                    groups[classBreak].Add(feature);
-                }
-            }
-
-            foreach (var group in groups)
-            {
-                DrawWithStyles(group.Value, canvas, labelsInThisLayer, labelsInAllLayers,
-                    group.Key.DefaultAreaStyle, group.Key.DefaultLineStyle, group.Key.DefaultPointStyle);
-            }
         }
     }
 

@@ -27,13 +27,10 @@ namespace LANNOLOR.ResultPresenter.ResultDataService.Interface
         public ResultDataset(string filePath)
         {
             DataSource = filePath;
-            var file = JsonConvert.DeserializeObject<JFile>(File.ReadAllText(filePath))
-                       ?? throw new InvalidDataException("Empty result file: " + filePath);
+            var file = JsonConvert.DeserializeObject<JFile>(File.ReadAllText(filePath));
             _times = file.Times ?? new List<DateTime>();
             for (int i = 0; i < _times.Count; i++)
             {
-                if (i > 0 && _times[i] <= _times[i - 1])
-                    throw new InvalidDataException("Times are not in increasing order in " + filePath);
                 _timeIndex[_times[i]] = i;
             }
             foreach (var kv in file.Quantities ?? new Dictionary<string, JQuantity>())
@@ -48,13 +45,8 @@ namespace LANNOLOR.ResultPresenter.ResultDataService.Interface
             });
             Add(NetElementType.Reach, file.Reaches, r =>
             {
-                var line = (r.Line ?? r.Grid?.Select(g => new[] { g.X ?? double.NaN, g.Y ?? double.NaN }).ToList() ?? new List<double[]>())
-                    .Select(p => new Position(p[0], p[1])).ToList();
-                var grid = (r.Grid ?? new List<JGrid>()).OrderBy(g => g.Chainage).Select(g =>
-                {
-                    var pos = g.X.HasValue && g.Y.HasValue ? new Position(g.X.Value, g.Y.Value) : PointAt(line, g.Chainage);
-                    return new Point(g.Chainage, pos.X, pos.Y, g.Values);
-                });
+                var line = r.Line.Select(p => new Position(p[0], p[1])).ToList();
+                var grid = r.Grid.OrderBy(g => g.Chainage).Select(g => new Point(g.Chainage, g.X, g.Y, g.Values));
                 return new Element(r.Id, grid) { Geometry = new Geometry("LineString", line), From = r.From, To = r.To };
             });
             Add(NetElementType.Catchment, file.Catchments, c =>
@@ -201,23 +193,6 @@ namespace LANNOLOR.ResultPresenter.ResultDataService.Interface
             return v.HasValue && !double.IsNaN(v.Value) ? v : null;
         }
 
-        /// <summary>The point at the chainage (distance along the line), clamped to the line's ends.</summary>
-        private static Position PointAt(List<Position> line, double chainage)
-        {
-            if (line.Count == 0) return new Position(double.NaN, double.NaN);
-            for (int i = 1; i < line.Count; i++)
-            {
-                var len = Math.Sqrt(Math.Pow(line[i].X - line[i - 1].X, 2) + Math.Pow(line[i].Y - line[i - 1].Y, 2));
-                if (chainage <= len && len > 0)
-                {
-                    var f = Math.Max(0, chainage) / len;
-                    return new Position(line[i - 1].X + f * (line[i].X - line[i - 1].X), line[i - 1].Y + f * (line[i].Y - line[i - 1].Y));
-                }
-                chainage -= len;
-            }
-            return line[line.Count - 1];
-        }
-
         private class Element
         {
             public Element(string id, IEnumerable<Point> points)
@@ -330,8 +305,8 @@ namespace LANNOLOR.ResultPresenter.ResultDataService.Interface
         private class JGrid
         {
             public double Chainage { get; set; }
-            public double? X { get; set; }
-            public double? Y { get; set; }
+            public double X { get; set; }
+            public double Y { get; set; }
             public Dictionary<string, double?[]> Values { get; set; }
         }
 
