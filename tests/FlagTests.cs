@@ -111,6 +111,8 @@ namespace ResultMapViewThinkgeo.Tests
         public void SaveAndLoadFlags_WritesFlagSetAndReadsItBack_MenuEnabledByFlagCount()
         {
             var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "flags-" + Guid.NewGuid().ToString("N") + ".pfs");
+            // Mono's file dialog opens in the desktop folder, which a new machine may lack.
+            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", System.IO.Path.GetTempPath());
             try
             {
                 using (var host = FlagHost())
