@@ -61,7 +61,6 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo.Forms
             comboBoxTimeStep.Items.AddRange(rFile.Datasource.GetDateTimes().Select(t => (object)t).ToArray());
             comboBoxQuantity.Items.Clear();
             comboBoxQuantity.Items.AddRange(rFile.FileProperties.DataTypesContained.Keys.Select(k => (object)k).ToArray());
-            comboBoxQuantity.DisplayMember = "Description";
             if (comboBoxTimeStep.Items.Count > 0)
                 comboBoxTimeStep.SelectedIndex = 0;
             if (comboBoxQuantity.Items.Count > 0)
