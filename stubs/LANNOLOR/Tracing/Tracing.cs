@@ -143,48 +143,20 @@ namespace LANNOLOR.Tracing
         }
     }
 
-    /// <summary>Length of an OGC WKB (Multi)LineString; 1 when it cannot be read, so a link still counts.</summary>
+    /// <summary>Length of an OGC WKB LineString (2D, either byte order).</summary>
     internal static class Wkb
     {
         public static double Length(byte[] wkb)
         {
-            if (wkb == null || wkb.Length < 9) return 1;
-            try
-            {
-                using (var reader = new BinaryReader(new MemoryStream(wkb)))
-                {
-                    var length = ReadGeometry(reader);
-                    return double.IsNaN(length) ? 1 : length;
-                }
-            }
-            catch (Exception e) when (e is EndOfStreamException || e is InvalidDataException)
-            {
-                return 1;
-            }
-        }
-
-        private static double ReadGeometry(BinaryReader reader)
-        {
+            var reader = new BinaryReader(new MemoryStream(wkb));
             var little = reader.ReadByte() == 1;
-            var type = ReadUInt(reader, little);
-            var dims = 2 + ((type & 0x80000000) != 0 ? 1 : 0) + ((type & 0x40000000) != 0 ? 1 : 0);
-            type &= 0xFFFF;
-            if (type > 1000) { dims = type / 1000 == 3 ? 4 : 3; type %= 1000; }
-            if (type == 5) // MultiLineString
-            {
-                var n = ReadUInt(reader, little);
-                double sum = 0;
-                for (int i = 0; i < n; i++) sum += ReadGeometry(reader);
-                return sum;
-            }
-            if (type != 2) throw new InvalidDataException("Not a linestring.");
+            ReadUInt(reader, little); // geometry type: 2 = LineString
             var count = ReadUInt(reader, little);
             double total = 0, px = 0, py = 0;
             for (int i = 0; i < count; i++)
             {
                 var x = ReadDouble(reader, little);
                 var y = ReadDouble(reader, little);
-                for (int k = 2; k < dims; k++) ReadDouble(reader, little);
                 if (i > 0) total += Math.Sqrt((x - px) * (x - px) + (y - py) * (y - py));
                 px = x;
                 py = y;
@@ -195,7 +167,6 @@ namespace LANNOLOR.Tracing
         private static uint ReadUInt(BinaryReader reader, bool little)
         {
             var b = reader.ReadBytes(4);
-            if (b.Length < 4) throw new EndOfStreamException();
             if (little != BitConverter.IsLittleEndian) Array.Reverse(b);
             return BitConverter.ToUInt32(b, 0);
         }
@@ -203,7 +174,6 @@ namespace LANNOLOR.Tracing
         private static double ReadDouble(BinaryReader reader, bool little)
         {
             var b = reader.ReadBytes(8);
-            if (b.Length < 8) throw new EndOfStreamException();
             if (little != BitConverter.IsLittleEndian) Array.Reverse(b);
             return BitConverter.ToDouble(b, 0);
         }
