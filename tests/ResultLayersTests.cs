@@ -92,6 +92,24 @@ namespace ResultMapViewThinkgeo.Tests
             }
         }
 
+        [Theory]
+        [InlineData(LayerDataMode.Minimum)]
+        [InlineData(LayerDataMode.Average)]
+        public void J2_StaticMinimumAndAverageLayers_ClassEachNodeByItsOwnStatisticOverTime(LayerDataMode mode)
+        {
+            using (var host = new MapHost())
+            {
+                var breaks = host.Show(NetElementType.Node, "WaterLevel", mode).ClassifiedStyle.ClassBreaks.Select(b => b.Value).ToList();
+
+                var expected = Sample["nodes"].Select(nd => nd["values"]["WaterLevel"].Select(v => (double)v))
+                    .Select(v => breaks.Count(b => b <= (mode == LayerDataMode.Minimum ? v.Min() : v.Average())) - 1);
+                var o = host.Overlay(NetElementType.Node);
+                var classes = Sample["nodes"].Select(nd => Enumerable.Range(0, breaks.Count)
+                    .Single(i => ((InMemoryFeatureLayer)o.Layers["ResultDatalayer" + i]).InternalFeatures.Any(f => f.Id == (string)nd["id"])));
+                Assert.Equal(expected, classes);
+            }
+        }
+
         [Fact]
         public void J3_LayersChange_OrderAndHiddenLayer_DriveOverlaysAndLegend()
         {

@@ -33,17 +33,15 @@ namespace ThinkGeo.MapSuite.Core
 
     public class FeatureSourceColumn
     {
+        // The column name is not used: features keep their values by name.
         public FeatureSourceColumn(string columnName)
         {
-            ColumnName = columnName;
         }
 
         // Type and length are not used.
         public FeatureSourceColumn(string columnName, string typeName, int maxLength) : this(columnName)
         {
         }
-
-        internal string ColumnName { get; }
     }
 
     public class ZoomLevel

@@ -111,11 +111,6 @@ namespace ThinkGeo.MapSuite.DesktopEdition
         public float ScreenX { get; set; }
 
         public float ScreenY { get; set; }
-
-        // The same position in the map's unit (NaN when the map has no extent).
-        public double WorldX { get; set; }
-
-        public double WorldY { get; set; }
     }
 
     public class InteractiveResult

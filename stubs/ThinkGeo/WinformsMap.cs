@@ -373,8 +373,7 @@ namespace ThinkGeo.MapSuite.DesktopEdition
         // True when an interactive overlay asked that nothing else handles the event.
         private bool Dispatch(Func<InteractiveOverlay, InteractionArguments, InteractiveResult> call, MouseEventArgs e)
         {
-            var world = ToWorld(e.X, e.Y);
-            var arguments = new InteractionArguments { ScreenX = e.X, ScreenY = e.Y, WorldX = world.X, WorldY = world.Y };
+            var arguments = new InteractionArguments { ScreenX = e.X, ScreenY = e.Y };
             foreach (var overlay in InteractiveOverlays.Where(o => o.IsVisible).ToList())
             {
                 var result = call(overlay, arguments);

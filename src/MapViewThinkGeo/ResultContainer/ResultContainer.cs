@@ -9,7 +9,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
     /// <summary>
     /// Holds the result files loaded in the map and the base layers built from them.
     /// </summary>
-    internal class ResultContainer
+    public class ResultContainer
     {
         public static ResultContainer Instance { get; } = new ResultContainer();
 

@@ -69,7 +69,6 @@ namespace LANNOLOR.PFS
                 {
                     var section = new PFSSection(line.Substring(1, line.Length - 2).Trim());
                     if (stack.Count == 0) _targets.Add(section);
-                    else stack.Peek().Sections.Add(section);
                     stack.Push(section);
                 }
                 else if (line.StartsWith("EndSect", StringComparison.OrdinalIgnoreCase))
@@ -135,7 +134,6 @@ namespace LANNOLOR.PFS
 
         public string Name { get; }
         internal List<PFSKeyword> Keywords { get; } = new List<PFSKeyword>();
-        internal List<PFSSection> Sections { get; } = new List<PFSSection>();
 
         /// <summary>The index-th (1-based) keyword of that name, or null.</summary>
         public PFSKeyword GetKeyword(string name, int index = 1)

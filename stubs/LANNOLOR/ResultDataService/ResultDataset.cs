@@ -1,5 +1,5 @@
 // Stand-in for the maker's result data service (LANNOLOR.ResultPresenter.ResultDataService): reads the
-// stand-in's JSON result file (GAPS.md §3) and answers features, statistics, step data and time series from it.
+// stand-in's JSON result file (its form: README, 'Stand-ins') and answers features, statistics, step data and time series from it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -28,12 +28,12 @@ namespace LANNOLOR.ResultPresenter.ResultDataService.Interface
         {
             DataSource = filePath;
             var file = JsonConvert.DeserializeObject<JFile>(File.ReadAllText(filePath));
-            _times = file.Times ?? new List<DateTime>();
+            _times = file.Times;
             for (int i = 0; i < _times.Count; i++)
             {
                 _timeIndex[_times[i]] = i;
             }
-            foreach (var kv in file.Quantities ?? new Dictionary<string, JQuantity>())
+            foreach (var kv in file.Quantities)
             {
                 var item = Enum.TryParse(kv.Value.Item, out eumItem it) ? it : eumItem.eumIItemUndefined;
                 _quantities[kv.Key] = new Quantity(kv.Key, kv.Value.Description, new eumQuantity(item, kv.Value.Unit));
@@ -41,21 +41,20 @@ namespace LANNOLOR.ResultPresenter.ResultDataService.Interface
 
             Add(NetElementType.Node, file.Nodes, n => new Element(n.Id, new[] { new Point(double.NaN, n.X, n.Y, n.Values) })
             {
-                Geometry = new Geometry("Point", new Position(n.X, n.Y))
+                Geometry = new Geometry(new Position(n.X, n.Y))
             });
             Add(NetElementType.Reach, file.Reaches, r =>
             {
                 var line = r.Line.Select(p => new Position(p[0], p[1])).ToList();
                 var grid = r.Grid.OrderBy(g => g.Chainage).Select(g => new Point(g.Chainage, g.X, g.Y, g.Values));
-                return new Element(r.Id, grid) { Geometry = new Geometry("LineString", line), From = r.From, To = r.To };
+                return new Element(r.Id, grid) { Geometry = new Geometry(line), From = r.From, To = r.To };
             });
             Add(NetElementType.Catchment, file.Catchments, c =>
             {
-                var ring = (c.Polygon ?? new List<double[]>()).Select(p => new Position(p[0], p[1])).ToList();
-                var first = ring.FirstOrDefault();
-                return new Element(c.Id, new[] { new Point(double.NaN, first?.X ?? double.NaN, first?.Y ?? double.NaN, c.Values) })
+                var ring = c.Polygon.Select(p => new Position(p[0], p[1])).ToList();
+                return new Element(c.Id, new[] { new Point(double.NaN, ring[0].X, ring[0].Y, c.Values) })
                 {
-                    Geometry = new Geometry("Polygon", new List<List<Position>> { ring })
+                    Geometry = new Geometry(new List<List<Position>> { ring })
                 };
             });
             _tsService = new TsService(this);
@@ -91,7 +90,7 @@ namespace LANNOLOR.ResultPresenter.ResultDataService.Interface
                         attrs["ToNodeID"] = e.To ?? string.Empty;
                         foreach (var p in e.Points)
                         {
-                            grids.Features.Add(new Feature(new Geometry("Point", new Position(p.X, p.Y)), new Dictionary<string, object>
+                            grids.Features.Add(new Feature(new Geometry(new Position(p.X, p.Y)), new Dictionary<string, object>
                             {
                                 { "ID", e.Id }, { "Quantities", new List<IQuantity>(p.Quantities) }, { "Chainage", p.Chainage }
                             }));
@@ -147,8 +146,8 @@ namespace LANNOLOR.ResultPresenter.ResultDataService.Interface
                 }
             }
             return all.Count == 0
-                ? new StatisticData(sType, dItems, double.NaN, double.NaN, double.NaN, perPoint)
-                : new StatisticData(sType, dItems, all.Min(), all.Max(), all.Average(), perPoint);
+                ? new StatisticData(sType, double.NaN, double.NaN, double.NaN, perPoint)
+                : new StatisticData(sType, all.Min(), all.Max(), all.Average(), perPoint);
         }
 
         private void Add<T>(NetElementType type, List<T> items, Func<T, Element> make)
@@ -241,7 +240,7 @@ namespace LANNOLOR.ResultPresenter.ResultDataService.Interface
 
             public TsDataPoint GetValue(string id, DateTime time)
             {
-                return new TsDataPoint(time, id != null && Series.TryGetValue(id, out var s) ? _ds.At(s, time) : null);
+                return new TsDataPoint(id != null && Series.TryGetValue(id, out var s) ? _ds.At(s, time) : null);
             }
 
             private Dictionary<string, double?[]> Series
@@ -268,7 +267,7 @@ namespace LANNOLOR.ResultPresenter.ResultDataService.Interface
             }
         }
 
-        // JSON shape of the result file (GAPS.md §3)
+        // JSON shape of the result file (README, 'Stand-ins')
         private class JFile
         {
             public List<DateTime> Times { get; set; }

@@ -44,14 +44,12 @@ namespace LANNOLOR.ResultPresenter.ResultDataService.Interface
         private readonly double _min, _max, _mean;
 
         public StatisticType Type { get; }
-        public DataItem Item { get; }
 
         /// <param name="perPoint">element id → (chainage or NaN, the point's statistic value over time)</param>
-        public StatisticData(StatisticType type, DataItem item, double min, double max, double mean,
+        public StatisticData(StatisticType type, double min, double max, double mean,
             Dictionary<string, List<KeyValuePair<double, double>>> perPoint)
         {
             Type = type;
-            Item = item;
             _min = min;
             _max = max;
             _mean = mean;

@@ -35,13 +35,11 @@ namespace LANNOLOR.Services.GIS
     /// <summary>Coordinates: a Position (point), List&lt;Position&gt; (line) or List&lt;List&lt;Position&gt;&gt; (polygon rings).</summary>
     public class Geometry
     {
-        public Geometry(string type, object coordinates)
+        public Geometry(object coordinates)
         {
-            Type = type;
             Coordinates = coordinates;
         }
 
-        public string Type { get; }
         public object Coordinates { get; }
     }
 
@@ -76,13 +74,11 @@ namespace LANNOLOR.Services.TimeSeries
 
     public class TsDataPoint
     {
-        public TsDataPoint(DateTime time, double? value)
+        public TsDataPoint(double? value)
         {
-            Time = time;
             Value = value;
         }
 
-        public DateTime Time { get; }
         public double? Value { get; }
     }
 }

@@ -143,39 +143,25 @@ namespace LANNOLOR.Tracing
         }
     }
 
-    /// <summary>Length of an OGC WKB LineString (2D, either byte order).</summary>
+    /// <summary>Length of an OGC WKB LineString (2D, little-endian, as the map writes it).</summary>
     internal static class Wkb
     {
         public static double Length(byte[] wkb)
         {
             var reader = new BinaryReader(new MemoryStream(wkb));
-            var little = reader.ReadByte() == 1;
-            ReadUInt(reader, little); // geometry type: 2 = LineString
-            var count = ReadUInt(reader, little);
+            reader.ReadByte(); // byte order: 1 = little-endian
+            reader.ReadUInt32(); // geometry type: 2 = LineString
+            var count = reader.ReadUInt32();
             double total = 0, px = 0, py = 0;
             for (int i = 0; i < count; i++)
             {
-                var x = ReadDouble(reader, little);
-                var y = ReadDouble(reader, little);
+                var x = reader.ReadDouble();
+                var y = reader.ReadDouble();
                 if (i > 0) total += Math.Sqrt((x - px) * (x - px) + (y - py) * (y - py));
                 px = x;
                 py = y;
             }
             return total;
-        }
-
-        private static uint ReadUInt(BinaryReader reader, bool little)
-        {
-            var b = reader.ReadBytes(4);
-            if (little != BitConverter.IsLittleEndian) Array.Reverse(b);
-            return BitConverter.ToUInt32(b, 0);
-        }
-
-        private static double ReadDouble(BinaryReader reader, bool little)
-        {
-            var b = reader.ReadBytes(8);
-            if (little != BitConverter.IsLittleEndian) Array.Reverse(b);
-            return BitConverter.ToDouble(b, 0);
         }
     }
 }

@@ -348,7 +348,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
                 return;
 
             var wholeStat = CurrentResultSource.GetTimeSeriesStatistic(null, null, CurrentLayer,
-                                                                       StatisticType.MIN_MAX_Value,
+                                                                       StatisticType.Undefined,
                                                                        StatisticData.DataItem.ValueAndTime);
 
             foreach (Feature feature in baseLayer)
