@@ -129,14 +129,22 @@ namespace ResultMapViewThinkgeo.Tests
         {
             using (var host = new MapHost())
             {
+                // beside a static layer and a dynamic node layer of the same file; both dynamic layers taken off
+                // the list (the file leaves the time axes), then put back in one change
+                var runoff = host.Show(NetElementType.Catchment, "Runoff");
+                host.Layers.AddLayer(host.View.InitializeResult(new ResultMapLayer { File = host.File, SourceId = host.File.SourceId, Type = host.ItemSet(NetElementType.Node, "WaterLevel"), Mode = LayerDataMode.Dynamic }));
                 var layer = host.Show(NetElementType.Reach, "WaterLevel", LayerDataMode.Dynamic);
+                host.View.ApplyLayersChange(new ResultLayerList { runoff });
+                host.View.ApplyLayersChange(host.Layers);
                 Assert.True(host.View.StartAsynAnimation());
+                // a plain overlay over the same network, stepped before any extent update, classes the segments alike
+                var plain = new ResultFeatureOverlay(NetElementType.Reach, host.Overlay(NetElementType.Reach).FeatureBaseLayers) { CurrentResultSource = host.Overlay(NetElementType.Reach).CurrentResultSource };
                 var sample = JObject.Parse(File.ReadAllText(MapHost.SamplePath));
                 var segments = host.Overlay(NetElementType.Reach).AnimationLayer.InternalFeatures;
                 Assert.Equal(sample["reaches"].Sum(r => r["grid"].Count() - 1), segments.Count);
                 for (int k = 1; k <= sample["times"].Count(); k++)
                 {
-                    AnimateService.Instance.SetCurrentStep(k);
+                    plain.StartResult(layer, AnimateService.Instance.SetCurrentStep(k));
                     host.Map.Refresh();
                     foreach (var f in segments)
                     {
@@ -147,6 +155,8 @@ namespace ResultMapViewThinkgeo.Tests
                             .Select(g => (double)g["values"]["WaterLevel"][k - 1]).ToList();
                         Assert.Equal(2, ends.Count);
                         Assert.Equal(ClassOf(layer, ends.Average()), f.ColumnValues["Legend"]);
+                        Assert.Contains(plain.Layers.OfType<InMemoryFeatureLayer>(), l => l.Name == "ResultDatalayer" + (int.Parse(f.ColumnValues["Legend"]) - 1)
+                                                                                    && l.InternalFeatures.Any(p => p.Id == f.Id));
                     }
                 }
             }

@@ -137,7 +137,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo.MapAdornments
                 _mouseYOffset = interactionArguments.ScreenY - _legendAdornmentLayer.YOffsetInPixel;
             }
 
-            return base.MouseMoveCore(interactionArguments);
+            return base.MouseDownCore(interactionArguments);
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace ThinkGeo.MapSuite.Core
     {
     }
 
-    public class GeoImage
+    public class GeoImage : IDisposable
     {
         // Reads the whole stream from its start (the callers hand over a MemoryStream positioned at its end).
         public GeoImage(Stream stream)
@@ -40,6 +40,11 @@ namespace ThinkGeo.MapSuite.Core
         }
 
         internal Bitmap Image { get; }
+
+        public void Dispose()
+        {
+            Image.Dispose();
+        }
 
         public int GetWidth()
         {

@@ -138,6 +138,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo.MapAdornments {
             float yoffsetInPixel;
             GetXyOffsetInScreen(point, out xoffsetInPixel, out yoffsetInPixel);
             canvas.DrawScreenImageWithoutScaling(geoImageOverview, xoffsetInPixel, yoffsetInPixel, DrawingLevel.LevelOne, 0, 0, 0);
+            geoImageOverview.Dispose();
         }
     }
 }

@@ -197,6 +197,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
                 CurrentUpdatedMapExtent = null;
                 IsLinkSegmentAnimationUse = linkSegmentUse;
             }
+            if (_targetFeatures == null) IsLinkSegmentAnimationUse = linkSegmentUse; //the whole source layer is used
 
             return _targetFeatures ?? sourceLayer.InternalFeatures;
         }

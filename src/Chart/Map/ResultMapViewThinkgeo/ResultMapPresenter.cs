@@ -215,7 +215,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
         private void UpdateCurrentExistingTimeAxes(ResultLayerList layerList)
         {
             List<string> axFiles = AniTimeAxes.Keys.ToList();
-            List<ResultFile> existedFiles = layerList.Where(l => l.Mode == LayerDataMode.ElementValueWithPath).Select(layer => ResultContainer.Instance.ResultFiles.GetResultFile(layer.SourceFileId)).Where(rf => rf != null).ToList();
+            List<ResultFile> existedFiles = layerList.Where(l => l.Mode == LayerDataMode.ElementValueWithPath).Select(layer => ResultContainer.Instance.ResultFiles.GetResultFile(layer.SourceFileId)).Where(rf => rf != null).Distinct().ToList();
 
             foreach (var file in axFiles)
             {
@@ -302,15 +302,15 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
                     {
                         if (tfDates[i] < dt && tfDates[i + 1] > dt)
                         {
-                            ret.Add(i, dt.ToOADate() - tfDates[i].ToOADate());
-                            ret.Add(i + 1, tfDates[i + 1].ToOADate() - dt.ToOADate());
+                            ret.Add(i, (tfDates[i + 1].ToOADate() - dt.ToOADate()) / (tfDates[i + 1].ToOADate() - tfDates[i].ToOADate()) * 100);
+                            ret.Add(i + 1, (dt.ToOADate() - tfDates[i].ToOADate()) / (tfDates[i + 1].ToOADate() - tfDates[i].ToOADate()) * 100);
                             break;
                         }
                     }
                 }
                 else
                 {
-                    ret.Add(idx, 10);
+                    ret.Add(idx, 100);
                 }
 
             }

@@ -177,6 +177,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo.MapTools
                             }
                             MapHook.Refresh(ResultFlagOverlay);
                         }
+                        form.Dispose();
                         break;
                 }
             }
@@ -459,10 +460,12 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo.MapTools
                     dic[obj] = dic[obj] / dicValidation[obj];
                     result.Add(obj, dic[obj] > lannolorResultPresenterInterface.Threshold);
                 }
+                lannolorResultPresenterInterface.Dispose();
                 return result;
             }
             else
             {
+                lannolorResultPresenterInterface.Dispose();
                 return null;
             }
         }
