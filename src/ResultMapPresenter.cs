@@ -67,7 +67,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
 
                 foreach (ResultFeatureOverlay over in _mapview.GetOverlays().GetResultOverlays())
                 {
-                    over.UpdateBklVisibility();
+                    over.UpdateBaseLayerVisibility();
 
                 }
 
@@ -89,11 +89,11 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
 
         public IList<LayerOverlay> RearrangeOverlays(ResultLayerList layerList)
         {
-            List<LayerOverlay> resultOvernamed = new List<LayerOverlay>();
+            List<LayerOverlay> overlaysToRefresh = new List<LayerOverlay>();
             AnimateLayerChanged = false;
             AnimateLayerContained = false;
 
-            if (layerList == null) return resultOvernamed;
+            if (layerList == null) return overlaysToRefresh;
 
             string organization = _mapview.GetOverlays().GetOrganization();
 
@@ -134,7 +134,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
 
                                 if (layer.Mode != LayerDataMode.ElementValueWithPath)
                                 {
-                                    resultOvernamed.Add(resultOverlay);
+                                    overlaysToRefresh.Add(resultOverlay);
                                 }
                             }
                             if (layer.Mode != LayerDataMode.ElementValueWithPath || AnimateService.Instance.IsAnimated)
@@ -157,7 +157,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
                             AnimateLayerChanged = true;
                         }
 
-                        resultOvernamed.Add(overlay);
+                        overlaysToRefresh.Add(overlay);
                     }
                     
                     overlay.CurrentLayer = null;
@@ -168,7 +168,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
                 foreach (ResultFeatureOverlay overlay in orderedOvers)
                 {
                     overlay.Visible = true;
-                    overlay.UpdateBklVisibility();
+                    overlay.UpdateBaseLayerVisibility();
                     _mapview.GetOverlays().Insert(insertHook, overlay);
                     if (overlay.CurrentLayer != null && overlay.CurrentLayer.Mode == LayerDataMode.ElementValueWithPath)
                     {
@@ -186,7 +186,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
 
             if (AnimateLayerChanged)
             {
-                return resultOvernamed;
+                return overlaysToRefresh;
             }
 
             //else refresh
@@ -219,8 +219,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
 
             foreach (var file in axFiles)
             {
-                var file1 = file;
-                if (!existedFiles.Any(rf => rf.ResultFilePath.Equals(file1, StringComparison.InvariantCultureIgnoreCase)))
+                if (!existedFiles.Any(rf => rf.ResultFilePath.Equals(file, StringComparison.InvariantCultureIgnoreCase)))
                 {
                     AniTimeAxes.Remove(file);
                 }
@@ -385,32 +384,32 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
             featureLayers.Sort(new ComparerLayerByNetType());
             foreach (var feature in featureLayers.Reverse())
             {
-                var oo = new ResultFeatureOverlayAnimationSpecial(feature.NetType, feature);
-                if (oo.BaseFeatureCount > 0)
+                var overlay = new ResultFeatureOverlayAnimationSpecial(feature.NetType, feature);
+                if (overlay.BaseFeatureCount > 0)
                 {
                     if (theExtent == null)
                     {
-                        theExtent = oo.GetBaseExtent();
+                        theExtent = overlay.GetBaseExtent();
                     }
                     else
                     {
-                        theExtent.ExpandToInclude(oo.GetBaseExtent());
+                        theExtent.ExpandToInclude(overlay.GetBaseExtent());
                     }
                     //基于MIKE+的ReachLayer，顺序是反向的
-                    oo.Name = _results.ResultFiles.GetResultFile(sourceNodeID).ResultFilePath + ";" +
+                    overlay.Name = _results.ResultFiles.GetResultFile(sourceNodeID).ResultFilePath + ";" +
                         // ReSharper disable once ImplicitlyCapturedClosure
-                              oo.BaseFeatureCount + ";" + oo.ItemType;
-                    var sus = mapOverlays.FindSuspected(oo.ItemType, oo.BaseFeatureCount, oo.GetBaseExtent()) as ResultFeatureOverlayAnimationSpecial;
-                    if (sus != null)
+                              overlay.BaseFeatureCount + ";" + overlay.ItemType;
+                    var suspected = mapOverlays.FindSuspected(overlay.ItemType, overlay.BaseFeatureCount, overlay.GetBaseExtent()) as ResultFeatureOverlayAnimationSpecial;
+                    if (suspected != null)
                     {
-                        oo = sus;
+                        overlay = suspected;
                     }
                     else
                     {
-                        mapOverlays.Add(oo);
+                        mapOverlays.Add(overlay);
                         cnt++;
                     }
-                    if (!oo.SharedFileSource.Contains(sourceNodeID)) oo.SharedFileSource.Add(sourceNodeID);
+                    if (!overlay.SharedFileSource.Contains(sourceNodeID)) overlay.SharedFileSource.Add(sourceNodeID);
                 }
             }
 
@@ -490,10 +489,10 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
 
             foreach (ResultFeatureOverlay layer in layersWithResult)
             {
-                bool isLightBox = layer.ItemType.IsReach();
+                bool isReach = layer.ItemType.IsReach();
                 IQuantity cEum = layer.CurrentLayer.ItemSet.Q;
 
-                InMemoryFeatureLayer featureLayer = isLightBox ? layer.Addonlayer : layer.Baselayer;
+                InMemoryFeatureLayer featureLayer = isReach ? layer.Addonlayer : layer.Baselayer;
                 if (!featureLayer.IsOpen)
                 {
                     featureLayer.Open();
@@ -512,7 +511,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
 
                 foreach (Feature nearestLink in sLinks)
                 {
-                    if (isLightBox)
+                    if (isReach)
                     {
                         string[] gridsIds = nearestLink.Id.Split(';');
                         if (gridsIds.Length < 2) throw new ArgumentException("Invalid ID found!");
@@ -524,13 +523,13 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
 
                             if (gridTss != null && gridTss.Count > idx)
                             {
-                                var candiate = new ElementEumsPair
+                                var candidate = new ElementEumsPair
                                 {
                                     EId = new ElementId(gridsIds[0], gridTss[idx].Chainage),
                                     Eums = gridTss[idx].Qs.ToList()
                                 };
 
-                                if (matchLayerType && !candiate.Eums.Contains(cEum)) continue;
+                                if (matchLayerType && !candidate.Eums.Contains(cEum)) continue;
                                 int connectedFlag = idx == 0 ? gridTss.Count : (idx == gridTss.Count - 1 ? 1 : -1);
                                 string proid = string.Format("{0};{1}", gridsIds[0], connectedFlag);
                                 if (connectedFlag > 0 && featureLayer.InternalFeatures.Contains(proid))
@@ -540,33 +539,33 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
                                     double dis = pProjection.GetDistanceTo(bShape, GeographyUnit.Meter, DistanceUnit.Meter);
                                     if (!validBranchTss.ContainsKey(dis))
                                     {
-                                        validBranchTss.Add(dis, candiate);
+                                        validBranchTss.Add(dis, candidate);
                                     }
                                 }
                                 else
                                 {
-                                    validTsList.Add(candiate);
+                                    validTsList.Add(candidate);
                                 }
                             }
                         }
                     }
                     else
                     {
-                        var eums = nearestLink.Tag as IDictionary<string, object>;
-                        if (eums == null)
+                        var attributes = nearestLink.Tag as IDictionary<string, object>;
+                        if (attributes == null)
                             continue;
-                        if (!(eums["Quantities"] is IList<IQuantity> equanlst) || equanlst.Count <= 0)
+                        if (!(attributes["Quantities"] is IList<IQuantity> quantities) || quantities.Count <= 0)
                             continue;
-                        var candiate = new ElementEumsPair
+                        var candidate = new ElementEumsPair
                         {
                             EId = new ElementId(nearestLink.Id, double.NaN),
-                            Eums = equanlst.ToList()
+                            Eums = quantities.ToList()
                         };
 
 
-                        if (matchLayerType && !candiate.Eums.Contains(cEum))
+                        if (matchLayerType && !candidate.Eums.Contains(cEum))
                             continue;
-                        validTsList.Add(candiate);
+                        validTsList.Add(candidate);
                     }
                 }
                 foreach (KeyValuePair<double, ElementEumsPair> branchTs in validBranchTss)
@@ -676,10 +675,10 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
         public void UpdateAnimationState(AnimateState newState)
         {
 
-            GeoCollection<Overlay> overlayColllection = _mapview.GetOverlays();
+            GeoCollection<Overlay> overlays = _mapview.GetOverlays();
             if (newState == AnimateState.Played)
             {
-                overlayColllection.AnimationStart();
+                overlays.AnimationStart();
             }
         }
 

@@ -55,7 +55,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo.MapTools
             _flagContextMenu.Items["Backward"].Enabled = Flags.Count > 0;
         }
 
-        #region Overrides of MapToolCustomBase
+        #region Overrides of MapToolBase
 
         public override MapToolType ToolType => MapToolType.FlagCreate;
 
@@ -224,16 +224,16 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo.MapTools
             var tables = new Dictionary<string, InMemoryFeatureLayer>();
             foreach (var overlay in MapHook.Overlays)
             {
-                var overlayCollection = overlay as ResultFeatureOverlay;
-                if (overlayCollection != null)
+                var resultOverlay = overlay as ResultFeatureOverlay;
+                if (resultOverlay != null)
                 {
-                    if (overlayCollection.ItemType == NetElementType.Network ||
-                                               overlayCollection.ItemType == NetElementType.Reach ||
-                                               overlayCollection.ItemType == NetElementType.Branch ||
-                                               overlayCollection.ItemType == NetElementType.Link ||
-                                               overlayCollection.ItemType == NetElementType.Junction)
+                    if (resultOverlay.ItemType == NetElementType.Network ||
+                                               resultOverlay.ItemType == NetElementType.Reach ||
+                                               resultOverlay.ItemType == NetElementType.Branch ||
+                                               resultOverlay.ItemType == NetElementType.Link ||
+                                               resultOverlay.ItemType == NetElementType.Junction)
                     {
-                        tables.Add(overlayCollection.Name, overlayCollection.Baselayer);
+                        tables.Add(resultOverlay.Name, resultOverlay.Baselayer);
                     }
                 }
             }
@@ -402,51 +402,49 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo.MapTools
 
         private Dictionary<string, bool> GetResultMapping(Dictionary<string, IConnections> connections)
         {
-            var lannolorResultPresenterInterface = new FlowTracingForm();
-            if (lannolorResultPresenterInterface.ShowDialog() == DialogResult.OK)
+            var flowTracingForm = new FlowTracingForm();
+            if (flowTracingForm.ShowDialog() == DialogResult.OK)
             {
-                var res = ResultContainer.Instance;
-                var categoryFlow = res.ResultFiles[lannolorResultPresenterInterface.FileNameIndex].Datasource.ResultDataset;
-                var dateTimeSelected = categoryFlow.GetDateTimes()[lannolorResultPresenterInterface.TimeStepIndex];
-                var n = categoryFlow.TsDataService.GetIds();
-                var dic = new Dictionary<string, double>();
-                var dicValidation = new Dictionary<string, int>();
+                var dataset = ResultContainer.Instance.ResultFiles[flowTracingForm.FileNameIndex].Datasource.ResultDataset;
+                var dateTimeSelected = dataset.GetDateTimes()[flowTracingForm.TimeStepIndex];
+                var ids = dataset.TsDataService.GetIds();
+                var sums = new Dictionary<string, double>();
+                var counts = new Dictionary<string, int>();
                 var result = new Dictionary<string, bool>();
-                foreach (var id in n)
+                foreach (var id in ids)
                 {
                     var items = id.Split(";".ToCharArray());
-                    if (items[1] == lannolorResultPresenterInterface.DataType.Q.EumQuantity.Item.ToString() && items[3] == "Link")
+                    if (items[1] == flowTracingForm.DataType.Q.EumQuantity.Item.ToString() && items[3] == "Link")
                     {
-                        var DataPoint = categoryFlow.TsDataService.GetValue(id, dateTimeSelected);
-                        if (dic.ContainsKey(items[4]))
+                        var dataPoint = dataset.TsDataService.GetValue(id, dateTimeSelected);
+                        if (sums.ContainsKey(items[4]))
                         {
-                            dic[items[4]] = dic[items[4]] + (DataPoint.Value ?? 0);
-                            dicValidation[items[4]] = dicValidation[items[4]] + 1;
+                            sums[items[4]] = sums[items[4]] + (dataPoint.Value ?? 0);
+                            counts[items[4]] = counts[items[4]] + 1;
                         }
                         else
                         {
-                            dic.Add(items[4], (DataPoint.Value ?? 0));
-                            dicValidation.Add(items[4], 1);
+                            sums.Add(items[4], (dataPoint.Value ?? 0));
+                            counts.Add(items[4], 1);
                         }
                     }
-                    else if (items[1] == lannolorResultPresenterInterface.DataType.Q.EumQuantity.Item.ToString() && items[3] == "Node")
+                    else if (items[1] == flowTracingForm.DataType.Q.EumQuantity.Item.ToString() && items[3] == "Node")
                     {
-                        var DataPoint = categoryFlow.TsDataService.GetValue(id, dateTimeSelected);
-                        var att = connections.Keys;
-                        foreach (var obj in att)
+                        var dataPoint = dataset.TsDataService.GetValue(id, dateTimeSelected);
+                        foreach (var obj in connections.Keys)
                         {
                             if (connections[obj].UpstreamNodeMUID == items[4] || connections[obj].DownstreamNodeMUID == items[4])
                             {
 
-                                if (dic.ContainsKey(obj))
+                                if (sums.ContainsKey(obj))
                                 {
-                                    dic[obj] = dic[obj] + (DataPoint.Value ?? 0);
-                                    dicValidation[obj] = dicValidation[obj] + 1;
+                                    sums[obj] = sums[obj] + (dataPoint.Value ?? 0);
+                                    counts[obj] = counts[obj] + 1;
                                 }
                                 else
                                 {
-                                    dic.Add(obj, (DataPoint.Value ?? 0));
-                                    dicValidation.Add(obj, 1);
+                                    sums.Add(obj, (dataPoint.Value ?? 0));
+                                    counts.Add(obj, 1);
                                 }
                             }
                         }
@@ -454,18 +452,17 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo.MapTools
                     }
                 }
 
-                var objids = dicValidation.Keys;
-                foreach (var obj in objids)
+                foreach (var obj in counts.Keys)
                 {
-                    dic[obj] = dic[obj] / dicValidation[obj];
-                    result.Add(obj, dic[obj] > lannolorResultPresenterInterface.Threshold);
+                    sums[obj] = sums[obj] / counts[obj];
+                    result.Add(obj, sums[obj] > flowTracingForm.Threshold);
                 }
-                lannolorResultPresenterInterface.Dispose();
+                flowTracingForm.Dispose();
                 return result;
             }
             else
             {
-                lannolorResultPresenterInterface.Dispose();
+                flowTracingForm.Dispose();
                 return null;
             }
         }
@@ -482,12 +479,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo.MapTools
             List<string> muids = GetMuids();
             Dictionary<string, bool> mapping = GetResultMapping(connections);
             BackwardTracing backwardTrace = new BackwardTracing();
-            List<string> _muids = new List<string>();
-            foreach (var val in muids)
-            {
-                _muids.Add(val);
-            }
-            List<EdgeInShortestPath> paths = backwardTrace.Trace(_muids, connections, mapping);
+            List<EdgeInShortestPath> paths = backwardTrace.Trace(muids, connections, mapping);
             foreach (var path in paths)
             {
                 ResultFeatureOverlay pathOverlay = null;
