@@ -8,9 +8,9 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
     internal class AmQuantity
     {
         /// <summary>
-        /// Gets the innter O.
+        /// Gets the inner quantity.
         /// </summary>
-        public IQuantity InnterO { get; private set; }
+        public IQuantity InnerQuantity { get; private set; }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="AmQuantity"/> class.
@@ -20,7 +20,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
         /// </param>
         public AmQuantity(IQuantity v)
         {
-            this.InnterO = v;
+            this.InnerQuantity = v;
         }
 
         /// <summary>
@@ -30,7 +30,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
         /// </returns>
         public override string ToString()
         {
-            return this.InnterO.Description;
+            return this.InnerQuantity.Description;
         }
     }
 }

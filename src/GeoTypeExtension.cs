@@ -21,7 +21,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
         /// <returns>
         /// Whether belong to.
         /// </returns>
-        public static bool Belong2Type(this NetElementType gType, ItemTypeGroup sType)
+        public static bool BelongsToType(this NetElementType gType, ItemTypeGroup sType)
         {
             return gType.GetSourceType().Equals(sType);
         }

@@ -10,7 +10,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
         /// Result map used grid overlays only
         /// </summary>
         /// <returns></returns>
-        AdornmentOverlay GetAdornMent();
+        AdornmentOverlay GetAdornment();
         /// <summary>
         /// Get grid overlays
         /// </summary>

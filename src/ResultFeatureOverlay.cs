@@ -34,7 +34,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
 
         protected bool IsLinkSegmentAnimationUse;
 
-        private bool _visibile; //think geo has bug on set isvisible, so keep a local value
+        private bool _visible; //think geo has bug on set isvisible, so keep a local value
 
         /// <summary>
         /// 
@@ -70,7 +70,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
         {
             set
             {
-                _visibile = value;
+                _visible = value;
                 IsVisible = value;
             }
         }
@@ -162,9 +162,9 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
         /// <summary>
         /// 
         /// </summary>
-        public void UpdateBklVisibility()
+        public void UpdateBaseLayerVisibility()
         {
-            if (IsBaseLayerHiding() || !_visibile) return;
+            if (IsBaseLayerHiding() || !_visible) return;
             var hiding = (Baselayer.InternalFeatures.Count*GetScale() > LargeDataThreshold);
             //watershed is treated as first class
             Addonlayer.IsVisible = !hiding;
@@ -379,8 +379,8 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
         {
             if (aInfo != null && aInfo.StepNo1 > 0)
             {
-                var refDfs0File = this.CurrentResultSource.ResultDataset.DataSource;
-                var timeStepNums = aInfo.Axes.GetStepNums(refDfs0File, aInfo.StepNo1);
+                var resultFilePath = this.CurrentResultSource.ResultDataset.DataSource;
+                var timeStepNums = aInfo.Axes.GetStepNums(resultFilePath, aInfo.StepNo1);
                 if (timeStepNums != null && timeStepNums.Count > 0)
                 {
                     if (!IsBaseLayerHiding())
@@ -625,8 +625,8 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
             if (aInfo.StepNo1 > 0)
             {
                 //show dynamic values
-                var refDfs0File = CurrentResultSource.ResultDataset.DataSource;
-                var timeStepNums = aInfo.Axes.GetStepNums(refDfs0File, aInfo.StepNo1);
+                var resultFilePath = CurrentResultSource.ResultDataset.DataSource;
+                var timeStepNums = aInfo.Axes.GetStepNums(resultFilePath, aInfo.StepNo1);
                 if (timeStepNums != null && timeStepNums.Count > 0)
                 {
                     var quantity = this.CurrentLayer.QType;

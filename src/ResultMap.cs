@@ -29,7 +29,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
             _adornmentsManager.SetMapTitle(title);
         }
 
-        public AdornmentOverlay GetAdornMent() => _map.AdornmentOverlay;
+        public AdornmentOverlay GetAdornment() => _map.AdornmentOverlay;
 
         public GeoCollection<Overlay> GetOverlays() => _map.Overlays;
 
@@ -38,7 +38,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
             var lst = new List<Overlay>();
             if (includeSurrounding)
             {
-                lst.Add(GetAdornMent());
+                lst.Add(GetAdornment());
             }
 
             if (overlays != null)
@@ -72,7 +72,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
         [Obsolete]
         public static void RefreshWithLegend(IResultMap map, IEnumerable<Overlay> ovrLayers)
         {
-            var lst = new List<Overlay> {map.GetAdornMent()};
+            var lst = new List<Overlay> {map.GetAdornment()};
             if (ovrLayers != null)
             {
                 lst.AddRange(ovrLayers);

@@ -114,11 +114,11 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo
         public void UpdateAnimationState(AnimateState newState)
         {
             _presenter.UpdateAnimationState(newState);
-            this._mapTools.CrrAniState = newState;
-            MapToolBase crtToolBase = this._mapTools.CurrentTool;
-            if (newState == AnimateState.ReplayPlay && crtToolBase!=null)
+            this._mapTools.CurrentAnimationState = newState;
+            MapToolBase currentTool = this._mapTools.CurrentTool;
+            if (newState == AnimateState.ReplayPlay && currentTool!=null)
             {
-                if (crtToolBase.ToolType == MapToolType.Identify || crtToolBase.ToolType == MapToolType.FlagCreate || crtToolBase.ToolType == MapToolType.SelectorPoint)
+                if (currentTool.ToolType == MapToolType.Identify || currentTool.ToolType == MapToolType.FlagCreate || currentTool.ToolType == MapToolType.SelectorPoint)
                 {
                     this._mapTools.Activate(MapToolType.Pan);
                 }

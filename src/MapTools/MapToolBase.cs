@@ -170,9 +170,9 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo.MapTools {
         protected Keys CurrentPressedKey;
 
         internal void UpdateButtonsStatus() {
-            foreach (Component cal in BindingControls) {
-                if (cal is ToolStripButton) {
-                    (cal as ToolStripButton).Enabled = IsEnable();
+            foreach (Component control in BindingControls) {
+                if (control is ToolStripButton) {
+                    (control as ToolStripButton).Enabled = IsEnable();
                 }
                 else {
                     throw new ArgumentException();
@@ -181,9 +181,9 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo.MapTools {
         }
 
         protected void UpdateButtonsCheck(bool check) {
-            foreach (Component cal in BindingControls) {
-                if (cal is ToolStripButton) {
-                    (cal as ToolStripButton).Checked = check;
+            foreach (Component control in BindingControls) {
+                if (control is ToolStripButton) {
+                    (control as ToolStripButton).Checked = check;
                 }
             }
         }

@@ -126,7 +126,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo.MapTools {
         }
 
         protected override bool IsEnable() {
-            return (ToolsManager.CrrAniState != AnimateState.Progressive) && base.IsEnable();
+            return (ToolsManager.CurrentAnimationState != AnimateState.Progressive) && base.IsEnable();
         }
 
         protected virtual void MapHook_MouseMove(object sender, MouseEventArgs e) {
@@ -147,8 +147,8 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo.MapTools {
                                                                    MapHook.Height);
             InMemoryFeatureLayer resultBaselayer = resultOverlay.Baselayer;
             Collection<Feature> features = new Collection<Feature>();
-            var tmpMap = MapHook as AsyncDrawingMap;
-            if ((tmpMap == null) || (tmpMap.AsyncDrawingOngoing == false)) {
+            var asyncMap = MapHook as AsyncDrawingMap;
+            if ((asyncMap == null) || (asyncMap.AsyncDrawingOngoing == false)) {
                 if (!resultBaselayer.IsOpen) {
                     resultBaselayer.Open();
                 }

@@ -14,9 +14,9 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo.MapTools
 
         protected override void OnClicked()
         {
-            var fullEntent = MapPresent.FullExtent ?? BackLayerManager.GetFullExtent();
-            if (fullEntent != null)
-                SetMapCurrentExtent(fullEntent);
+            var fullExtent = MapPresent.FullExtent ?? BackLayerManager.GetFullExtent();
+            if (fullExtent != null)
+                SetMapCurrentExtent(fullExtent);
         }
         #endregion
     }

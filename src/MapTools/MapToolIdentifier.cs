@@ -63,14 +63,14 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo.MapTools
 
         protected override bool IsEnable()
         {
-            return ToolsManager.CrrAniState != ResultPresenter.ResultTocControl.Interface.AnimateState.Playing && base.IsEnable();
+            return ToolsManager.CurrentAnimationState != ResultPresenter.ResultTocControl.Interface.AnimateState.Playing && base.IsEnable();
         }
         
         protected void MapHook_MouseMove(object sender, MouseEventArgs e)
         {
-            var worldCoord = ExtentHelper.ToWorldCoordinate(MapHook.CurrentExtent, e.X, e.Y, (float)MapHook.Width, (float)MapHook.Height);
-            var md = MapHook as AsyncDrawingMap;
-            if (md != null && md.AsyncDrawingOngoing)
+            var worldCoord = ExtentHelper.ToWorldCoordinate(MapHook.CurrentExtent, e.X, e.Y, MapHook.Width, MapHook.Height);
+            var asyncMap = MapHook as AsyncDrawingMap;
+            if (asyncMap != null && asyncMap.AsyncDrawingOngoing)
                 _searched.Clear();
             else
                 _searched = MapPresent.GetNearestResultTsIDs(worldCoord, true, SelectionDistanceEx(MapHook, FullExtent));

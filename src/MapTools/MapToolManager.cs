@@ -35,7 +35,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo.MapTools
         #endregion
 
         #region Animation
-        public LANNOLOR.ResultPresenter.ResultTocControl.Interface.AnimateState CrrAniState;
+        public LANNOLOR.ResultPresenter.ResultTocControl.Interface.AnimateState CurrentAnimationState;
         #endregion
 
         #region MapToolIdentifier

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Windows.Forms;
 using ThinkGeo.MapSuite.DesktopEdition;
 
@@ -10,11 +9,8 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo.MapTools
 
         protected override void OnClicked()
         {
-            Stopwatch sw = new Stopwatch();
-            sw.Start();
             MapHook.ZoomToPreviousExtent();
             MapHook.Refresh();
-            sw.Stop();
 
         }
 

@@ -100,7 +100,7 @@ namespace LANNOLOR.Chart.Map.ResultMapViewThinkgeo.MapTools
 
         protected override bool IsEnable()
         {
-            return ToolsManager.CrrAniState != AnimateState.Playing && base.IsEnable();
+            return ToolsManager.CurrentAnimationState != AnimateState.Playing && base.IsEnable();
         }
 
         protected virtual void MapHook_MouseMove(object sender, MouseEventArgs e)
